@@ -1,0 +1,36 @@
+using System.Resources;
+
+
+using DevExpress.Mvvm;
+using DevExpress.Mvvm.DataAnnotations;
+using DevExpress.Mvvm.POCO;
+using System.Windows;
+using System.Windows.Controls;
+
+using RentaVex.Language;
+using RentaVex.Views;
+
+namespace RentaVex.ViewModels
+{
+    public class LangViewModel : ViewModelBase 
+    {
+        [Command]
+        public void Load(Lang a)
+        {
+            XLanguageConvert lgcon = Application.Current.FindResource("Lang_Converter") as XLanguageConvert;
+            if (lgcon.lang == 1)
+            {
+                a.langen.IsChecked = true;
+            }
+            else if (lgcon.lang == 2)
+            {
+                a.langtn.IsChecked = true;
+            }
+            else
+            {
+                a.langcn.IsChecked = true;
+            }
+
+        }
+    }
+}
