@@ -1,4 +1,3 @@
-using DevExpress.Data.Filtering;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using RentaVex.Language;

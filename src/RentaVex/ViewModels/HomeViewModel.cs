@@ -22,8 +22,7 @@ using DevExpress.Xpf.Docking;
 using DevExpress.XtraPrinting;
 using System.Drawing.Imaging;
 using System.IO;
-using CYRETOR.ViewModel;
-using DevExpress.Data.Filtering;
+using CYRETOR.ViewModels;
 using CYRETOR.Models;
 using CYRETOR.Views;
 
@@ -409,7 +408,7 @@ namespace RentaVex.ViewModels
             {
                 ListView view = new ListView();
                 view.DataContext = InstrViewModel.ListViewModel;
-                var wind = new RentaVex.Views.DXWindow1(view);
+                var wind = new RentaVex.DXWindow1(view);
                 wind.Owner = MainWindow.m_window;
                 wind.Title = "List";
                 InstrViewModel.ListViewModel.m_view = view;
@@ -420,7 +419,7 @@ namespace RentaVex.ViewModels
             {
                 BatteryView view = new BatteryView();
                 view.DataContext = InstrViewModel.BatteryViewModel;
-                var wind = new RentaVex.Views.DXWindow1(view);
+                var wind = new RentaVex.DXWindow1(view);
                 wind.Owner = MainWindow.m_window;
                 wind.Title = "Battery";
                 bool? result = wind.ShowDialog();

@@ -39,7 +39,7 @@ namespace RentaVex.ViewModels
             InstrModel.FunctionMode = this.Mode;
             InstrModel.Power = this.Power;
             InstrModel.Resistance = this.Resistance;
-            if (this.Mode == SourceFunctionEnum.voltage)
+            if (this.Mode == SourceFunctionEnum.CV)
             {
                 InstrModel.VoltageSlewNegative = this.VoltageSlewNegative;
                 InstrModel.VoltageSlewPositive = this.VoltageSlewPositive;

@@ -2,7 +2,6 @@ using DevExpress.Mvvm;
 using DevExpress.Mvvm.POCO;
 using RentaVex.Language;
 using ZENRORIX.Enums;
-using ZENRORIX.Instruments;
 using ZENRORIX.Models;
 using System;
 using System.Windows.Input;

@@ -7,6 +7,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Controls;
 using DevExpress.Xpf.Charts;
 using Microsoft.Win32;
+using RentaVex.ViewModels;
 
 namespace RentaVex.Views {
     /// <summary>
@@ -71,6 +72,24 @@ namespace RentaVex.Views {
         }
 
         private void digitGrid_MouseDown(object sender, MouseButtonEventArgs e) {
+        }
+
+        private void output_Click(object sender, RoutedEventArgs e) {
+            (DataContext as HomeViewModel)?.outputchange();
+        }
+
+        private void run_Click(object sender, RoutedEventArgs e) {
+            var vm = DataContext as HomeViewModel;
+            if (vm == null) return;
+            vm.mode = int.Parse((string)((FrameworkElement)sender).Tag);
+            vm.EnableList();
+        }
+
+        private void edit_Click(object sender, RoutedEventArgs e) {
+            var vm = DataContext as HomeViewModel;
+            if (vm == null) return;
+            vm.mode = int.Parse((string)((FrameworkElement)sender).Tag);
+            vm.edit();
         }
     }
 }

@@ -17,7 +17,7 @@ namespace RentaVex.Views {
     /// <summary>
     /// ListView.xaml 的交互逻辑
     /// </summary>
-    public partial class ListView : DevExpress.Xpf.Core.DXUserControl {
+    public partial class ListView : RentaVex.DXUserControl {
         private System.Collections.Generic.List<object> list = new System.Collections.Generic.List<object>();
 
         public ListView() {
@@ -52,6 +52,7 @@ namespace RentaVex.Views {
         }
 
         private void SimpleButton_Click(object sender, RoutedEventArgs e) {
+            onclosed(this, true);
         }
 
         private void pcontrol_KeyDown(object sender, KeyEventArgs e) {

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace CYRETOR.Views
+{
+    public partial class BatteryView : RentaVex.DXUserControl
+    {
+        public BatteryView()
+        {
+            InitializeComponent();
+        }
+    }
+}
