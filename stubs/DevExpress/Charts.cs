@@ -83,9 +83,6 @@ namespace DevExpress.Xpf.Charts
 
     public class ConstantLine : ChartElement
     {
-        public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(object), typeof(ConstantLine));
-
-        public object Value { get => GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
     }
 
     public abstract class Axis2D : ChartElement
@@ -104,8 +101,8 @@ namespace DevExpress.Xpf.Charts
             ActualVisualRange = new AxisRange(this);
         }
 
-        /// <summary>The least or greatest DateTime of the series' arguments (values for the Y axis); DateTime.Now when there is none.</summary>
-        internal object DataLimit(bool max)
+        /// <summary>The greatest DateTime of the series' arguments (values for the Y axis); DateTime.Now when there is none.</summary>
+        internal object DataMax()
         {
             DateTime? limit = null;
             if (Diagram != null)
@@ -115,7 +112,7 @@ namespace DevExpress.Xpf.Charts
                     if (!(series.DataSource is IEnumerable items) || string.IsNullOrEmpty(member)) continue;
                     lock (items)
                         foreach (object item in items)
-                            if (item?.GetType().GetProperty(member)?.GetValue(item) is DateTime t && (limit == null || (max ? t > limit : t < limit))) limit = t;
+                            if (item?.GetType().GetProperty(member)?.GetValue(item) is DateTime t && (limit == null || t > limit)) limit = t;
                 }
             return limit ?? DateTime.Now;
         }
@@ -134,17 +131,15 @@ namespace DevExpress.Xpf.Charts
     public class AxisRange
     {
         readonly Axis2D axis;
-        object min, max;
+        object max;
 
         internal AxisRange(Axis2D axis) { this.axis = axis; }
 
-        public object ActualMinValue => min ?? axis.DataLimit(false);
-        public object ActualMaxValue => max ?? axis.DataLimit(true);
+        public object ActualMaxValue => max ?? axis.DataMax();
         public bool AutoSideMargins { get; set; }
 
         public void SetMinMaxValues(object minValue, object maxValue)
         {
-            min = minValue;
             max = maxValue;
         }
     }
@@ -165,12 +160,10 @@ namespace DevExpress.Xpf.Charts
     {
         public static readonly DependencyProperty DataSourceProperty = DependencyProperty.Register("DataSource", typeof(object), typeof(LineSeries2D));
         public static readonly DependencyProperty DisplayNameProperty = DependencyProperty.Register("DisplayName", typeof(string), typeof(LineSeries2D));
-        public static readonly DependencyProperty BrushProperty = DependencyProperty.Register("Brush", typeof(Brush), typeof(LineSeries2D));
         public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(LineSeries2D), new PropertyMetadata(true));
 
         public object DataSource { get => GetValue(DataSourceProperty); set => SetValue(DataSourceProperty, value); }
         public string DisplayName { get => (string)GetValue(DisplayNameProperty); set => SetValue(DisplayNameProperty, value); }
-        public Brush Brush { get => (Brush)GetValue(BrushProperty); set => SetValue(BrushProperty, value); }
         public bool Visible { get => (bool)GetValue(VisibleProperty); set => SetValue(VisibleProperty, value); }
         public string ArgumentDataMember { get; set; }
         public string ValueDataMember { get; set; }

@@ -51,8 +51,6 @@ namespace DevExpress.Xpf.Bars
 
     public class ItemClickEventArgs : EventArgs
     {
-        public ItemClickEventArgs(BarItem item) { Item = item; }
-        public BarItem Item { get; }
     }
 
     /// <summary>A menu bar; items aligned Far go to its right end.</summary>
@@ -84,7 +82,7 @@ namespace DevExpress.Xpf.Bars
         protected override void OnClick()
         {
             base.OnClick();
-            ItemClick?.Invoke(this, new ItemClickEventArgs(this));
+            ItemClick?.Invoke(this, new ItemClickEventArgs());
         }
     }
 
@@ -124,7 +122,7 @@ namespace DevExpress.Xpf.Editors
     }
 
     /// <summary>A decimal editor: Value (two-way by default) kept within MinValue..MaxValue; the text is read
-    /// (invariant culture) on Enter and when the focus leaves; Up/Down add or take Increment.</summary>
+    /// (invariant culture) on Enter and when the focus leaves.</summary>
     public class SpinEdit : TextBox
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(decimal), typeof(SpinEdit),
@@ -133,12 +131,10 @@ namespace DevExpress.Xpf.Editors
             new PropertyMetadata(null, (d, e) => d.CoerceValue(ValueProperty)));
         public static readonly DependencyProperty MaxValueProperty = DependencyProperty.Register("MaxValue", typeof(decimal?), typeof(SpinEdit),
             new PropertyMetadata(null, (d, e) => d.CoerceValue(ValueProperty)));
-        public static readonly DependencyProperty IncrementProperty = DependencyProperty.Register("Increment", typeof(decimal), typeof(SpinEdit), new PropertyMetadata(1m));
 
         public decimal Value { get => (decimal)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
         public decimal? MinValue { get => (decimal?)GetValue(MinValueProperty); set => SetValue(MinValueProperty, value); }
         public decimal? MaxValue { get => (decimal?)GetValue(MaxValueProperty); set => SetValue(MaxValueProperty, value); }
-        public decimal Increment { get => (decimal)GetValue(IncrementProperty); set => SetValue(IncrementProperty, value); }
 
         public SpinEdit() { ShowValue(); }
 
@@ -160,12 +156,6 @@ namespace DevExpress.Xpf.Editors
         protected override void OnPreviewKeyDown(KeyEventArgs e)
         {
             if (e.Key == Key.Enter) Commit();
-            else if (e.Key == Key.Up || e.Key == Key.Down)
-            {
-                Commit();
-                Value += e.Key == Key.Up ? Increment : -Increment;
-                e.Handled = true;
-            }
             base.OnPreviewKeyDown(e);
         }
 

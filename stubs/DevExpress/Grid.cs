@@ -82,8 +82,6 @@ namespace DevExpress.Xpf.Grid
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(object), typeof(GridControl),
             new PropertyMetadata(null, (d, e) => ((GridControl)d).View?.OnGridChanged()));
-        public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register("CurrentItem", typeof(object), typeof(GridControl),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register("SelectedItems", typeof(IList), typeof(GridControl),
             new PropertyMetadata(null, (d, e) => ((GridControl)d).OnSelectedItemsChanged(e)));
         public static readonly DependencyProperty ViewProperty = DependencyProperty.Register("View", typeof(DataViewBase), typeof(GridControl),
@@ -91,18 +89,15 @@ namespace DevExpress.Xpf.Grid
         static readonly DependencyPropertyKey ColumnsPropertyKey = DependencyProperty.RegisterReadOnly("Columns", typeof(FreezableCollection<GridColumn>), typeof(GridControl), null);
 
         public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
-        public object CurrentItem { get => GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
         /// <summary>The selected rows; when bound to a collection, that collection follows the selection and leads it.</summary>
         public IList SelectedItems { get => (IList)GetValue(SelectedItemsProperty); set => SetValue(SelectedItemsProperty, value); }
         public DataViewBase View { get => (DataViewBase)GetValue(ViewProperty); set => SetValue(ViewProperty, value); }
         public FreezableCollection<GridColumn> Columns => (FreezableCollection<GridColumn>)GetValue(ColumnsPropertyKey.DependencyProperty);
 
         MultiSelectMode selectionMode;
-        bool autoGenerateColumns;
         bool takingSelection;
 
         public MultiSelectMode SelectionMode { get => selectionMode; set { selectionMode = value; View?.ApplySettings(); } }
-        public bool AutoGenerateColumns { get => autoGenerateColumns; set { autoGenerateColumns = value; View?.ApplySettings(); } }
 
         /// <summary>Raised when the user selects rows.</summary>
         public event GridSelectionChangedEventHandler SelectionChanged;
@@ -204,9 +199,6 @@ namespace DevExpress.Xpf.Grid
 
         /// <summary>The row with the current cell, -1 when none.</summary>
         public int FocusedRowHandle { get => (int)GetValue(FocusedRowHandleProperty); set => SetValue(FocusedRowHandleProperty, value); }
-        /// <summary>No group panel is shown here, whatever its value.</summary>
-        public bool ShowGroupPanel { get; set; }
-        public bool AllowEditing { get => !dataGrid.IsReadOnly; set => dataGrid.IsReadOnly = !value; }
 
         readonly DataGrid dataGrid = new DataGrid
         {
@@ -249,7 +241,6 @@ namespace DevExpress.Xpf.Grid
         {
             if (Grid == null) return;
             rows.SetSource(Grid.ItemsSource as IList);
-            dataGrid.SetBinding(DataGrid.CurrentItemProperty, new Binding("CurrentItem") { Source = Grid, Mode = BindingMode.TwoWay });
             ApplySettings();
             ShowSelection();
         }
@@ -258,8 +249,6 @@ namespace DevExpress.Xpf.Grid
         {
             if (Grid == null) return;
             dataGrid.SelectionMode = Grid.SelectionMode == MultiSelectMode.None ? DataGridSelectionMode.Single : DataGridSelectionMode.Extended;
-            dataGrid.AutoGenerateColumns = Grid.AutoGenerateColumns;
-            if (Grid.AutoGenerateColumns) return;
             dataGrid.Columns.Clear();
             foreach (GridColumn c in Grid.Columns) dataGrid.Columns.Add(c.CreateColumn());
         }
