@@ -151,7 +151,6 @@ namespace DevExpress.Xpf.Charts
 
     public class XYDiagram2DBeforeZoomEventArgs : EventArgs
     {
-        public XYDiagram2DBeforeZoomEventArgs(Axis2D axis) { Axis = axis; }
         public Axis2D Axis { get; }
     }
 

@@ -45,7 +45,7 @@ namespace DevExpress.Xpf.Core
 
 namespace DevExpress.Xpf.Bars
 {
-    public enum BarItemAlignment { Default, Near, Far }
+    public enum BarItemAlignment { Default, Far }
 
     public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
 

@@ -17,7 +17,7 @@ using System.Windows.Threading;
 
 namespace DevExpress.Xpf.Grid
 {
-    public enum MultiSelectMode { None, Row, MultipleRow }
+    public enum MultiSelectMode { None, MultipleRow }
 
     public delegate void GridSelectionChangedEventHandler(object sender, GridSelectionChangedEventArgs e);
 

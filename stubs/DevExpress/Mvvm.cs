@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
@@ -69,7 +68,6 @@ namespace DevExpress.Mvvm
         IServiceContainer ISupportServices.ServiceContainer => serviceContainer;
 
         protected T GetService<T>() where T : class { return serviceContainer.GetService<T>(); }
-        protected T GetService<T>(string key) where T : class { return serviceContainer.GetService<T>(key); }
 
         protected T GetValue<T>([CallerMemberName] string propertyName = null)
         {
@@ -187,33 +185,29 @@ namespace DevExpress.Mvvm
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged { add { } remove { } }
         public bool CanExecute(object parameter) => canExecute == null || canExecute();
         public void Execute(object parameter) { if (CanExecute(parameter)) execute(); }
-        public void RaiseCanExecuteChanged() { CanExecuteChanged?.Invoke(this, EventArgs.Empty); }
     }
 
     public class DelegateCommand<T> : ICommand
     {
         readonly Action<T> execute;
-        readonly Func<T, bool> canExecute;
 
-        public DelegateCommand(Action<T> execute, Func<T, bool> canExecute = null)
+        public DelegateCommand(Action<T> execute)
         {
             this.execute = execute;
-            this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
-        public bool CanExecute(object parameter) => canExecute == null || canExecute((T)ParameterConverter.Convert(parameter, typeof(T)));
-        public void Execute(object parameter) { if (CanExecute(parameter)) execute((T)ParameterConverter.Convert(parameter, typeof(T))); }
-        public void RaiseCanExecuteChanged() { CanExecuteChanged?.Invoke(this, EventArgs.Empty); }
+        public event EventHandler CanExecuteChanged { add { } remove { } }
+        public bool CanExecute(object parameter) => true;
+        public void Execute(object parameter) { execute((T)ParameterConverter.Convert(parameter, typeof(T))); }
     }
 
-    /// <summary>Delivers a message to the actions registered for its type (held for the life of the program).</summary>
+    /// <summary>Keeps the actions registered for a message type (held for the life of the program); nothing in the project sends one.</summary>
     public class Messenger
     {
-        public static Messenger Default { get; set; } = new Messenger();
+        public static Messenger Default { get; } = new Messenger();
 
         readonly List<Delegate> actions = new List<Delegate>();
 
@@ -221,18 +215,11 @@ namespace DevExpress.Mvvm
         {
             lock (actions) actions.Add(action);
         }
-
-        public void Send<T>(T message)
-        {
-            Action<T>[] calls;
-            lock (actions) calls = actions.OfType<Action<T>>().ToArray();
-            foreach (Action<T> call in calls) call(message);
-        }
     }
 
-    public enum MessageButton { OK = 0, OKCancel = 1, YesNoCancel = 3, YesNo = 4 }
-    public enum MessageIcon { None = 0, Error = 16, Question = 32, Warning = 48, Information = 64 }
-    public enum MessageResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
+    public enum MessageButton { OK = 0, OKCancel = 1 }
+    public enum MessageIcon { None = 0, Error = 16, Information = 64 }
+    public enum MessageResult { OK = 1, Cancel = 2 }
 
     public interface IMessageBoxService
     {

@@ -1,7 +1,7 @@
 // Stand-in for the programmable DC power supply (an IT3140 or IT3130 family instrument): its SCPI state.
 // A table of the headers InstrModel sends, each with its reset default and range; a few headers that act
-// (measure, trace, list run, memories, error queue) are handled by name. STAT:QUES:SIM n and
-// STAT:OPER:SIM n are this stand-in's own headers: they set the bits STAT:QUES? and STAT:OPER? answer.
+// (measure, trace, list run, memories, error queue) are handled by name. STAT:QUES:SIM n is this stand-in's
+// own header: it sets the bits STAT:QUES? answers.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,7 +16,7 @@ namespace Instrument
         public char Family;          // 'A' both families, '4' IT3140 only, '3' IT3130 only
         public int Decimals;
         public double Min, Max, Default;
-        public string[] Words;       // null: a number; empty: any text; else the words taken (upper-case part = short form)
+        public string[] Words;       // null: a number; else the words taken (upper-case part = short form)
         public string DefaultWord;
         public bool PerStep;         // LIST:STEP:xxx n,value
     }
@@ -47,7 +47,7 @@ namespace Instrument
             foreach (var s in new[] {
                 Num("VOLT", 3, 0, v, 5), Num("VOLT:LIM", 3, 0, v, v), Num("VOLT:LIM:LOW", 3, 0, v, 0),
                 Num("VOLT:SLEW:POS", 3, 0.001, 1000, 0.1), Num("VOLT:SLEW:NEG", 3, 0.001, 1000, 0.1),
-                Num("CURR", 3, 0, i, 1), Num("CURR:TRIG", 3, 0, i, 0),
+                Num("CURR", 3, 0, i, 1),
                 Num("CURR:SLEW:POS", 3, 0.001, 1000, 0.1), Num("CURR:SLEW:NEG", 3, 0.001, 1000, 0.1),
                 Num("POW", 2, 0, p, p), Num("RES", 3, 0, 10, 0, '4'),
                 Num("VOLT:PROT", 3, 0, v, v), Num("VOLT:PROT:STAT", 0, 0, 1, 0), Num("VOLT:PROT:DEL", 3, 0, 60, 0),
@@ -63,16 +63,14 @@ namespace Instrument
                 Num("OUTP:TIM", 0, 0, 1, 0), Num("OUTP:TIM:DATA", 3, 0.1, 99999, 10, '4'),
                 Num("OUTP:TIM:DEL", 3, 0.1, 99999, 10, '3'),
                 Word("SYST:POS", '4', "RST", "LAST", "LAST+OFF"), Word("OUTP:PON", '3', "RST", "LAST", "LOFF"),
-                Word("FUNC:MODE", 'A', "FIXed", "LIST", "BATTery"), Word("FUNC:PRI", 'A', "VOLTage", "CURRent"),
+                Word("FUNC:PRI", 'A', "VOLTage", "CURRent"),
                 Word("TRIG:SOUR", 'A', "MANual", "BUS", "EXTernal"), Word("TRIG:EXT:DIR", 'A', "IN", "OUT"),
                 Num("SYST:BEEP:STAT", 0, 0, 1, 1), Num("BLE", 0, 0, 1, 1), Num("SENS", 0, 0, 1, 0),
-                Num("OUTP:PROT:WDOG", 0, 0, 1, 0, '3'), Num("OUTP:PROT:WDOG:DEL", 3, 1, 60, 10, '3'),
                 Word("PAR:ROLE", '3', "SINGle", "MASTer", "SLAVe"), Word("PAR:GRO", '3', "A", "B", "C", "D"),
                 Num("PAR:NUMB", 0, 1, 16, 1, '3'), Num("LINK", 0, 0, 1, 0, '3'),
                 Word("LINK:MODE", '3', "OUTPut", "VOLTage", "CURRent"), Num("LINK:REF", 3, 0, 100, 0, '3'),
                 Num("CHAN", 0, 1, 8, 1, '3'),
                 Num("BATT", 0, 0, 1, 0, '3'), Num("BATT:CHAR:VOLT", 3, 0, v, 0, '3'), Num("BATT:CHAR:CURR", 3, 0, i, 0, '3'),
-                Num("BATT:CHAR:CIRC", 0, 0, 1, 0, '3'), Num("BATT:CHAR:CIRC:VOLT", 3, 0, v, 0, '3'),
                 Num("BATT:STOP:VOLT", 3, 0, v, 0, '3'), Num("BATT:STOP:CURR", 3, 0, i, 0, '3'),
                 Num("BATT:STOP:TIME", 0, 0, 86400, 0, '3'), Num("BATT:STOP:CAP", 2, 0, 9999.99, 0, '3'),
                 Num("LIST", 0, 0, 1, 0), Word("LIST:FUNC", 'A', "VOLTage", "CURRent"), Num("LIST:REP", 0, 1, 65535, 1),
@@ -81,8 +79,7 @@ namespace Instrument
                 Step("LIST:STEP:WIDT", 0.1, 1000, 1), Step("LIST:STEP:SLEW", 0.1, 1000, 0.1),
                 Num("TRAC:TIM", 3, 0.001, 3600, 1), Num("TRAC:POIN", 0, 2, 100000, 1000), Num("TRAC:DEL", 3, 0, 3600, 0),
                 Word("TRAC:FEED", 'A', "BOTH", "VOLTage", "CURRent"), Word("TRAC:FEED:CONT", 'A', "NEVer", "ALWays"),
-                Num("DISP", 0, 0, 1, 1), Word("DISP:MODE", 'A', "NORMal", "TEXT"), Word("DISP:TEXT", 'A', "\"\""),
-                Num("STAT:QUES:SIM", 0, 0, 65535, 0), Num("STAT:OPER:SIM", 0, 0, 65535, 0),
+                Num("STAT:QUES:SIM", 0, 0, 65535, 0),
             })
                 table[s.Header] = s;
         }
@@ -92,10 +89,10 @@ namespace Instrument
             return new Setting { Header = h, Family = fam, Decimals = decimals, Min = min, Max = max, Default = def };
         }
 
-        // The first word is the reset default; a single word means any text is taken.
+        // The first word is the reset default.
         static Setting Word(string h, char fam, params string[] words)
         {
-            return new Setting { Header = h, Family = fam, Words = words.Length == 1 ? new string[0] : words, DefaultWord = words[0] };
+            return new Setting { Header = h, Family = fam, Words = words, DefaultWord = words[0] };
         }
 
         static Setting Step(string h, double min, double max, double def)
@@ -139,19 +136,15 @@ namespace Instrument
                 case "LIST:SAVE": return Store("LIST", arg, k => k.StartsWith("LIST:"));
                 case "LIST:REC": return Recall("LIST", arg);
                 case "SYST:ERR?": return errors.Count > 0 ? errors.Dequeue() : "0,\"No error\"";
-                case "SYST:REM": case "SYST:LOC": case "TRIG": case "SYST:BEEP:IMM": return null;
+                case "SYST:REM": case "SYST:LOC": case "TRIG": return null;
                 case "STAT:QUES?": return Answer("STAT:QUES:SIM");
-                case "STAT:OPER?": return Answer("STAT:OPER:SIM");
-                case "PROT:CLE": values["STAT:QUES:SIM"] = 0.0; values["STAT:OPER:SIM"] = 0.0; return null;
-                case "MEAS?": case "FETC?":
+                case "PROT:CLE": values["STAT:QUES:SIM"] = 0.0; return null;
+                case "FETC?":
                     return $"{F("VOLT", Voltage())},{F("CURR", Current())},{F("POW", Voltage() * Current())}";
-                case "MEAS:VOLT?": case "FETC:VOLT?": return F("VOLT", Voltage());
-                case "MEAS:CURR?": case "FETC:CURR?": return F("CURR", Current());
                 case "FETC:CAP?": return F("VOLT", capacity);
                 case "TRAC:CLE": trace.Clear(); return null;
                 case "TRAC:POIN:ACT?": return trace.Count.ToString(Inv);
                 case "TRAC:DATA?": var data = string.Join(",", trace); trace.Clear(); return data;
-                case "LIST:RUN:STEP?": return runStep.ToString(Inv);
             }
             return Setting(h, query, arg);
         }
@@ -178,7 +171,7 @@ namespace Instrument
             }
             if (s.Words != null)
             {
-                var w = s.Words.Length == 0 ? arg : s.Words.FirstOrDefault(c => Matches(c, arg));
+                var w = s.Words.FirstOrDefault(c => Matches(c, arg));
                 if (w == null) return Error(-224, "Illegal parameter value");
                 values[key] = w;
             }

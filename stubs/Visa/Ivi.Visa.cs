@@ -10,11 +10,11 @@ using NationalInstruments.Visa;
 
 namespace Ivi.Visa
 {
-    public enum HardwareInterfaceType { Gpib, Serial, Tcp, Usb }
+    public enum HardwareInterfaceType { Gpib, Serial, Tcp }
 
     public enum AccessModes { None }
 
-    public enum SerialStopBitsMode { One }
+    public enum SerialStopBitsMode { }
 
     public enum SerialParity { None }
 

@@ -13,5 +13,9 @@ namespace CYRETOR.Models
         /// 已设置的步 (从 0 起, -1 为尚未设置)
         /// </summary>
         public int Step = -1;
+        /// <summary>
+        /// 暂停开始的时间 (未暂停为 null)
+        /// </summary>
+        public System.DateTime? Paused;
     }
 }

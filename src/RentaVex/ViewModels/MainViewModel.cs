@@ -93,6 +93,8 @@ namespace RentaVex.ViewModels
         {
             if (a == null) return false;
             if (a.Connected) return true;
+            if (a.bSerial && int.TryParse(a.BaudrateSet, out int baud))
+                a.instrModel.setbaud(baud);
             if (!a.TryInitial())
             {
                 Logger.LogWarn($"Connect {a.Name} failed.");
@@ -214,6 +216,16 @@ namespace RentaVex.ViewModels
                 sts.Triggered = true;
                 a.listdt = now;
                 a.listonetime = list.getlistonetime();
+            }
+            if (list.ListPause)
+            {
+                sts.Paused = sts.Paused ?? now;
+                return;
+            }
+            if (sts.Paused != null)
+            {
+                a.listdt += now - sts.Paused.Value;
+                sts.Paused = null;
             }
             double t = (now - a.listdt).TotalSeconds;
             var steps = list.ListSource.ToList();
