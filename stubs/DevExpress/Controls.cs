@@ -26,7 +26,7 @@ namespace DevExpress.Xpf.Core
     /// <summary>A template that shows a header (bound to a property of the control) beside the control's content.</summary>
     static class HeaderedTemplate
     {
-        public static ControlTemplate Create(Type owner, string headerProperty, Dock dock, string visibleProperty = null)
+        public static ControlTemplate Create(Type owner, string headerProperty, Dock dock)
         {
             var root = new FrameworkElementFactory(typeof(DockPanel));
             var header = new FrameworkElementFactory(typeof(ContentPresenter));
@@ -34,8 +34,6 @@ namespace DevExpress.Xpf.Core
             header.SetValue(FrameworkElement.MarginProperty, new Thickness(0, 0, 4, 2));
             header.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
             header.SetBinding(ContentPresenter.ContentProperty, new Binding(headerProperty) { RelativeSource = RelativeSource.TemplatedParent });
-            if (visibleProperty != null)
-                header.SetBinding(UIElement.VisibilityProperty, new Binding(visibleProperty) { RelativeSource = RelativeSource.TemplatedParent, Converter = new BooleanToVisibilityConverter() });
             root.AppendChild(header);
             root.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
             return new ControlTemplate(owner) { VisualTree = root };
@@ -191,18 +189,10 @@ namespace DevExpress.Xpf.Docking
         }
     }
 
-    /// <summary>Content under a caption (hidden when ShowCaption is false).</summary>
+    /// <summary>A panel's content; the project sets no caption, so it only takes ShowCaption.</summary>
     public class LayoutPanel : ContentControl
     {
-        static readonly ControlTemplate template = DevExpress.Xpf.Core.HeaderedTemplate.Create(typeof(LayoutPanel), "Caption", Dock.Top, "ShowCaption");
-
-        public static readonly DependencyProperty CaptionProperty = DependencyProperty.Register("Caption", typeof(object), typeof(LayoutPanel));
-        public static readonly DependencyProperty ShowCaptionProperty = DependencyProperty.Register("ShowCaption", typeof(bool), typeof(LayoutPanel), new PropertyMetadata(true));
-
-        public object Caption { get => GetValue(CaptionProperty); set => SetValue(CaptionProperty, value); }
-        public bool ShowCaption { get => (bool)GetValue(ShowCaptionProperty); set => SetValue(ShowCaptionProperty, value); }
-
-        public LayoutPanel() { Template = template; }
+        public bool ShowCaption { get; set; } = true;
     }
 }
 

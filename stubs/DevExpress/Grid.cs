@@ -51,7 +51,6 @@ namespace DevExpress.Xpf.Grid
 
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public string FieldName { get; set; }
-        public double Width { get; set; } = double.NaN;
 
         bool readOnly;
         DataGridColumn column;
@@ -68,7 +67,7 @@ namespace DevExpress.Xpf.Grid
             {
                 Binding = new Binding(FieldName),
                 IsReadOnly = ReadOnly,
-                Width = double.IsNaN(Width) ? new DataGridLength(1, DataGridLengthUnitType.Star) : new DataGridLength(Width),
+                Width = new DataGridLength(1, DataGridLengthUnitType.Star),
             };
             BindingOperations.SetBinding(column, DataGridColumn.HeaderProperty, new Binding("Header") { Source = this, TargetNullValue = FieldName });
             return column;

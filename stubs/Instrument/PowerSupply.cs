@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 
 namespace Instrument
 {
@@ -102,14 +101,14 @@ namespace Instrument
             return s;
         }
 
-        /// <summary>Runs one line (units separated by ';' outside quotes); the answers joined by ';', or null.</summary>
+        /// <summary>Runs one line (units separated by ';'); the answers joined by ';', or null.</summary>
         public string Execute(string line)
         {
             lock (this)
             {
                 Tick();
                 var answers = new List<string>();
-                foreach (var unit in Units(line))
+                foreach (var unit in line.Split(';'))
                 {
                     var u = unit.Trim();
                     if (u.Length == 0) continue;
@@ -320,19 +319,6 @@ namespace Instrument
         {
             var shortForm = new string(choice.TakeWhile(c => !char.IsLower(c)).ToArray());
             return input.Equals(choice, StringComparison.OrdinalIgnoreCase) || input.Equals(shortForm, StringComparison.OrdinalIgnoreCase);
-        }
-
-        static IEnumerable<string> Units(string line)
-        {
-            var sb = new StringBuilder();
-            bool quoted = false;
-            foreach (var c in line)
-            {
-                if (c == '"') quoted = !quoted;
-                if (c == ';' && !quoted) { yield return sb.ToString(); sb.Clear(); }
-                else sb.Append(c);
-            }
-            yield return sb.ToString();
         }
     }
 }

@@ -1,5 +1,3 @@
-using System.Windows.Controls;
-
 namespace CYRETOR.Views
 {
     public partial class BatteryView : RentaVex.DXUserControl
