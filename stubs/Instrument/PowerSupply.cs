@@ -70,6 +70,7 @@ namespace Instrument
                 Word("LINK:MODE", '3', "OUTPut", "VOLTage", "CURRent"), Num("LINK:REF", 3, 0, 100, 0, '3'),
                 Num("CHAN", 0, 1, 8, 1, '3'),
                 Num("BATT", 0, 0, 1, 0, '3'), Num("BATT:CHAR:VOLT", 3, 0, v, 0, '3'), Num("BATT:CHAR:CURR", 3, 0, i, 0, '3'),
+                Num("BATT:CHAR:CIRC", 0, 0, 1, 0, '3'), Num("BATT:CHAR:CIRC:VOLT", 3, 0, v, 0, '3'),
                 Num("BATT:STOP:VOLT", 3, 0, v, 0, '3'), Num("BATT:STOP:CURR", 3, 0, i, 0, '3'),
                 Num("BATT:STOP:TIME", 0, 0, 86400, 0, '3'), Num("BATT:STOP:CAP", 2, 0, 9999.99, 0, '3'),
                 Num("LIST", 0, 0, 1, 0), Word("LIST:FUNC", 'A', "VOLTage", "CURRent"), Num("LIST:REP", 0, 1, 65535, 1),

@@ -109,11 +109,13 @@ namespace RentaVex.Tests
             {
                 InstrModel = m, BatteryChargeVoltage = 14.4, BatteryChargeCurrent = 2, BatteryStopVoltage = 10,
                 BatteryStopCurrent = 0.5, BatteryStopTime = 3600, BatteryStopCapacity = 12.5,
+                BatteryCircleVoltage = 13.8, BatteryCircle = true,
             }.ApplyCommandEntry());
             var b = new BatteryViewModel { InstrModel = m };
             b.RestoreCommandEntry();
             Assert.Equal(battery ? (14.4, 2.0, 10.0, 0.5, 3600, 12.5) : (0, 0, 0, 0, 0, 0),
                 (b.BatteryChargeVoltage, b.BatteryChargeCurrent, b.BatteryStopVoltage, b.BatteryStopCurrent, b.BatteryStopTime, b.BatteryStopCapacity));
+            Assert.Equal(battery ? (13.8, true) : (0, false), (b.BatteryCircleVoltage, b.BatteryCircle));
             if (battery)
                 Assert.Equal(("10.000", "86400"), (b.BatteryChargeCurrentMax, b.BatteryStopTimeMax));
             Assert.DoesNotContain(Logger.GetLogs(), l => l.Level == LoggerLevelEnum.Error);

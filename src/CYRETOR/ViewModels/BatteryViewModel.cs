@@ -26,6 +26,8 @@ namespace CYRETOR.ViewModels
             }
             InstrModel.BatteryChargeVoltage = BatteryChargeVoltage;
             InstrModel.BatteryChargeCurrent = BatteryChargeCurrent;
+            InstrModel.BatteryCircleVoltage = BatteryCircleVoltage;
+            InstrModel.BatteryCircle = BatteryCircle;
             InstrModel.BatteryStopVoltage = BatteryStopVoltage;
             InstrModel.BatteryStopCurrent = BatteryStopCurrent;
             InstrModel.BatteryStopTime = BatteryStopTime;
@@ -57,6 +59,8 @@ namespace CYRETOR.ViewModels
 
             BatteryChargeVoltage = InstrModel.BatteryChargeVoltage;
             BatteryChargeCurrent = InstrModel.BatteryChargeCurrent;
+            BatteryCircleVoltage = InstrModel.BatteryCircleVoltage;
+            BatteryCircle = InstrModel.BatteryCircle;
             BatteryStopVoltage = InstrModel.BatteryStopVoltage;
             BatteryStopCurrent = InstrModel.BatteryStopCurrent;
             BatteryStopTime = InstrModel.BatteryStopTime;
