@@ -52,6 +52,19 @@ namespace RentaVex.Tests
             m.Close();
         }
 
+        // Each mode reads back as it was set, from the cache too, whether its word went out short or long.
+        [Fact]
+        public void Cache_ReadsBackTheModesSent()
+        {
+            var m = instr.Connect(Instruments.IT3130);
+            m.Cache = true;
+            (m.FunctionMode, m.ListMode, m.SourceFuncMode, m.ParallelRole) =
+                (SourceFunctionEnum.CC, SourceFunctionEnum.CC, SourceFuncModeEnum.Battery, ParallelRoleEnum.Slave);
+            Assert.Equal((SourceFunctionEnum.CC, SourceFunctionEnum.CC, SourceFuncModeEnum.Battery, ParallelRoleEnum.Slave),
+                (m.FunctionMode, m.ListMode, m.SourceFuncMode, m.ParallelRole));
+            m.Close();
+        }
+
         [Fact]
         public void ProtectionFlags_AreReadAndCleared()
         {

@@ -161,9 +161,9 @@ namespace ZENRORIX.Models {
                 string number = null;
                 if (Family == SupportFamily.IT3130)
                     GetProperty("ParallelRole", "PAR:ROLE?\n", "%s", "single", out number);
-                if (sc(number, "slave"))
+                if (sc(number, "slav") || sc(number, "slave"))
                     return ZENRORIX.Enums.ParallelRoleEnum.Slave;
-                else if (sc(number, "master"))
+                else if (sc(number, "mast") || sc(number, "master"))
                     return ZENRORIX.Enums.ParallelRoleEnum.Master;
                 else
                     return Enums.ParallelRoleEnum.Single;
@@ -598,14 +598,14 @@ namespace ZENRORIX.Models {
                 }
             }
 
-            VRiseMax = this.Query("VOLT:SLEW:NEG? MAX");
-            VRiseMin = this.Query("VOLT:SLEW:NEG? MIN");
-            VFallMax = this.Query("VOLT:SLEW:POS? MAX");
-            VFallMin = this.Query("VOLT:SLEW:POS? MIN");
-            IRiseMax = this.Query("CURR:SLEW:NEG? MAX");
-            IRiseMin = this.Query("CURR:SLEW:NEG? MIN");
-            IFallMax = this.Query("CURR:SLEW:POS? MAX");
-            IFallMin = this.Query("CURR:SLEW:POS? MIN");
+            VRiseMax = this.Query("VOLT:SLEW:POS? MAX");
+            VRiseMin = this.Query("VOLT:SLEW:POS? MIN");
+            VFallMax = this.Query("VOLT:SLEW:NEG? MAX");
+            VFallMin = this.Query("VOLT:SLEW:NEG? MIN");
+            IRiseMax = this.Query("CURR:SLEW:POS? MAX");
+            IRiseMin = this.Query("CURR:SLEW:POS? MIN");
+            IFallMax = this.Query("CURR:SLEW:NEG? MAX");
+            IFallMin = this.Query("CURR:SLEW:NEG? MIN");
             ONDelayMax = this.Query("OUTP:DEL:ON? MAX");
             ONDelayMin = this.Query("OUTP:DEL:ON? MIN");
             OFFDelayMax = this.Query("OUTP:DEL:OFF? MAX");
@@ -784,7 +784,9 @@ namespace ZENRORIX.Models {
                     try {
                         Remote();
                         Printf(String.Format("OUTP {0}\n", v));
-                    } catch { }
+                    } catch (Exception exc) {
+                        Logger.LogError($"Exception:{exc.Message}");
+                    }
                 }
             }
         }
@@ -939,7 +941,7 @@ namespace ZENRORIX.Models {
                 GetProperty("SourceFuncMode", "FUNC:MODE?\n", "%s", "fixed", out m);
                 if (sc(m, "list"))
                     return ZENRORIX.Enums.SourceFuncModeEnum.List;
-                else if (sc(m, "battery"))
+                else if (sc(m, "batt") || sc(m, "battery"))
                     return ZENRORIX.Enums.SourceFuncModeEnum.Battery;
                 else
                     return ZENRORIX.Enums.SourceFuncModeEnum.Fixed;
@@ -953,6 +955,9 @@ namespace ZENRORIX.Models {
                     case ZENRORIX.Enums.SourceFuncModeEnum.List:
                         m = "List";
                         break;
+                    case ZENRORIX.Enums.SourceFuncModeEnum.Battery:
+                        m = "BATTery";
+                        break;
                     default:
                         m = "FIXed";
                         break;
@@ -964,7 +969,7 @@ namespace ZENRORIX.Models {
             get {
                 string m;
                 GetProperty("FunctionMode", "FUNC:PRI?\n", "%s", "voltage", out m);
-                if (sc(m, "current"))
+                if (sc(m, "curr") || sc(m, "current"))
                     return ZENRORIX.Enums.SourceFunctionEnum.CC;
                 else
                     return ZENRORIX.Enums.SourceFunctionEnum.CV;
@@ -1688,7 +1693,7 @@ namespace ZENRORIX.Models {
             get {
                 string m;
                 GetProperty("ListMode", "LIST:FUNC?\n", "%s", "", out m);
-                if (sc(m, "current"))
+                if (sc(m, "curr") || sc(m, "current"))
                     return ZENRORIX.Enums.SourceFunctionEnum.CC;
                 else
                     return ZENRORIX.Enums.SourceFunctionEnum.CV;
