@@ -152,7 +152,10 @@ namespace RentaVex.ViewModels
                 InstrModel.Printf("PROT:CLE\n");
                 clearprotect();
             }
-            catch { }
+            catch (Exception e)
+            {
+                Logger.LogWarn("Exception:" + e.Message);
+            }
         }
         [Command]
         public void Trigger()
@@ -381,7 +384,12 @@ namespace RentaVex.ViewModels
                         mainmodel.runbattery(InstrViewModel);
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                string w = e.Message ?? "";
+                Logger.LogWarn("Exception:" + w);
+                MessageBoxService.ShowMessage(w, "Error", MessageButton.OK, MessageIcon.Error);
+            }
         }
         public void MouseDown(System.Windows.Controls.DockPanel sender, MouseButtonEventArgs e)
         {

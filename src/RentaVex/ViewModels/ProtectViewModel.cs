@@ -404,19 +404,19 @@ namespace RentaVex.ViewModels
 
         public override bool ApplyCommandEntry()
         {
-            OVP.ApplyCommandEntry();
-            OCP.ApplyCommandEntry();
-            OPP.ApplyCommandEntry();
-            FB.ApplyCommandEntry();
-            return true;
+            bool ok = OVP.ApplyCommandEntry();
+            ok &= OCP.ApplyCommandEntry();
+            ok &= OPP.ApplyCommandEntry();
+            ok &= FB.ApplyCommandEntry();
+            return ok;
         }
         public override bool RestoreCommandEntry()
         {
-            OVP.RestoreCommandEntry();
-            OCP.RestoreCommandEntry();
-            OPP.RestoreCommandEntry();
-            FB.RestoreCommandEntry();
-            return true;
+            bool ok = OVP.RestoreCommandEntry();
+            ok &= OCP.RestoreCommandEntry();
+            ok &= OPP.RestoreCommandEntry();
+            ok &= FB.RestoreCommandEntry();
+            return ok;
         }
     }
     public class SettingsViewModelBase : ViewModelBase

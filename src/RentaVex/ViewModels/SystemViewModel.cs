@@ -87,7 +87,8 @@ namespace RentaVex.ViewModels
             }
             catch (Exception ex)
             {
-
+                MessageBoxService.ShowMessage("" + (ex.Message ?? ""), "Error", MessageButton.OK, MessageIcon.Error);
+                Logger.LogWarn("Exception:" + ex.Message);
             }
         }
         [Command]
@@ -103,7 +104,8 @@ namespace RentaVex.ViewModels
             }
             catch (Exception ex)
             {
-
+                MessageBoxService.ShowMessage("" + (ex.Message ?? ""), "Error", MessageButton.OK, MessageIcon.Error);
+                Logger.LogWarn("Exception:" + ex.Message);
             }
         }
 
@@ -125,7 +127,8 @@ namespace RentaVex.ViewModels
             }
             catch (Exception ex)
             {
-
+                MessageBoxService.ShowMessage("" + (ex.Message ?? ""), "Error", MessageButton.OK, MessageIcon.Error);
+                Logger.LogWarn("Exception:" + ex.Message);
             }
 
             
