@@ -161,9 +161,9 @@ namespace ZENRORIX.Models {
                 string number = null;
                 if (Family == SupportFamily.IT3130)
                     GetProperty("ParallelRole", "PAR:ROLE?\n", "%s", "single", out number);
-                if (sc(number, "slav") || sc(number, "slave"))
+                if (stringequals(number, "slav") || stringequals(number, "slave"))
                     return ZENRORIX.Enums.ParallelRoleEnum.Slave;
-                else if (sc(number, "mast") || sc(number, "master"))
+                else if (stringequals(number, "mast") || stringequals(number, "master"))
                     return ZENRORIX.Enums.ParallelRoleEnum.Master;
                 else
                     return Enums.ParallelRoleEnum.Single;
@@ -398,11 +398,11 @@ namespace ZENRORIX.Models {
         }
         public bool FastSample { get; set; }
 
-        public void Initialize(int timeout1 = 0) {
+        public void Initialize(int timeout = 0) {
             if (Simulate) return;
-            if (timeout1 <= 0)
-                timeout1 = 200;
-            Session = GlobalResourceManager.Open(Rsrc, AccessModes.None, timeout1);
+            if (timeout <= 0)
+                timeout = 200;
+            Session = GlobalResourceManager.Open(Rsrc, AccessModes.None, timeout);
             if (Session == null) {
                 throw new IOException("InitializeIO failed, " + Rsrc + ".");
             }
@@ -472,11 +472,11 @@ namespace ZENRORIX.Models {
             f = SupportFamily.IT3140;
             return false;
         }
-        bool sc(string a, string b, bool c = true) {
+        bool stringequals(string a, string b, bool ignorecase = true) {
             if (string.IsNullOrEmpty(a)) {
                 return string.IsNullOrEmpty(b);
             } else {
-                if (c) {
+                if (ignorecase) {
                     return a.Equals(b, StringComparison.OrdinalIgnoreCase);
                 } else {
                     return a.Equals(b);
@@ -901,17 +901,17 @@ namespace ZENRORIX.Models {
                 string m;
                 if (Family == SupportFamily.IT3140) {
                     GetProperty("PowerOnMode", "SYST:POS?\n", "%s", "", out m);
-                    if (sc(m, "last+off"))
+                    if (stringequals(m, "last+off"))
                         return ZENRORIX.Enums.PowerOnModeEnum.Last_off;
-                    else if (sc(m, "last"))
+                    else if (stringequals(m, "last"))
                         return ZENRORIX.Enums.PowerOnModeEnum.Last;
                     else
                         return ZENRORIX.Enums.PowerOnModeEnum.Reset;
                 } else if (Family == SupportFamily.IT3130) {
                     GetProperty("PowerOnMode", "OUTP:PON?\n", "%s", "", out m);
-                    if (sc(m, "loff"))
+                    if (stringequals(m, "loff"))
                         return ZENRORIX.Enums.PowerOnModeEnum.Last_off;
-                    else if (sc(m, "last"))
+                    else if (stringequals(m, "last"))
                         return ZENRORIX.Enums.PowerOnModeEnum.Last;
                     else
                         return ZENRORIX.Enums.PowerOnModeEnum.Reset;
@@ -939,9 +939,9 @@ namespace ZENRORIX.Models {
             get {
                 string m;
                 GetProperty("SourceFuncMode", "FUNC:MODE?\n", "%s", "fixed", out m);
-                if (sc(m, "list"))
+                if (stringequals(m, "list"))
                     return ZENRORIX.Enums.SourceFuncModeEnum.List;
-                else if (sc(m, "batt") || sc(m, "battery"))
+                else if (stringequals(m, "batt") || stringequals(m, "battery"))
                     return ZENRORIX.Enums.SourceFuncModeEnum.Battery;
                 else
                     return ZENRORIX.Enums.SourceFuncModeEnum.Fixed;
@@ -969,7 +969,7 @@ namespace ZENRORIX.Models {
             get {
                 string m;
                 GetProperty("FunctionMode", "FUNC:PRI?\n", "%s", "voltage", out m);
-                if (sc(m, "curr") || sc(m, "current"))
+                if (stringequals(m, "curr") || stringequals(m, "current"))
                     return ZENRORIX.Enums.SourceFunctionEnum.CC;
                 else
                     return ZENRORIX.Enums.SourceFunctionEnum.CV;
@@ -987,9 +987,9 @@ namespace ZENRORIX.Models {
             get {
                 string m;
                 GetProperty("TriggerSource", "TRIG:SOUR?\n", "%s", "", out m);
-                if (sc(m, "bus"))
+                if (stringequals(m, "bus"))
                     return ZENRORIX.Enums.TriggerSourceEnum.Bus;
-                else if (sc(m, "external"))
+                else if (stringequals(m, "external"))
                     return ZENRORIX.Enums.TriggerSourceEnum.External;
                 else
                     return ZENRORIX.Enums.TriggerSourceEnum.Keypad;
@@ -1004,7 +1004,7 @@ namespace ZENRORIX.Models {
             get {
                 string m;
                 GetProperty("TriggerDirection", "TRIG:EXT:DIR?\n", "%s", "", out m);
-                if (sc(m, "in"))
+                if (stringequals(m, "in"))
                     return ZENRORIX.Enums.TriggerExternalDirectionEnum.IN;
                 else
                     return ZENRORIX.Enums.TriggerExternalDirectionEnum.OUT;
@@ -1693,7 +1693,7 @@ namespace ZENRORIX.Models {
             get {
                 string m;
                 GetProperty("ListMode", "LIST:FUNC?\n", "%s", "", out m);
-                if (sc(m, "curr") || sc(m, "current"))
+                if (stringequals(m, "curr") || stringequals(m, "current"))
                     return ZENRORIX.Enums.SourceFunctionEnum.CC;
                 else
                     return ZENRORIX.Enums.SourceFunctionEnum.CV;
@@ -1744,7 +1744,7 @@ namespace ZENRORIX.Models {
             get {
                 string s;
                 GetProperty("ListTerminateMode", "LIST:TERM?\n", "%s", "", out s);
-                if (sc(s, "last"))
+                if (stringequals(s, "last"))
                     return ZENRORIX.Enums.ListTerminateEnum.Last;
                 else
                     return ZENRORIX.Enums.ListTerminateEnum.Normal;
@@ -1826,26 +1826,26 @@ namespace ZENRORIX.Models {
         /// SCPI:LIST:STEP:WIDTh
         /// SCPI:LIST:STEP:SLEW
         /// </summary>
-        public void liststep(int s, double V1, double C2, double Width, double Slew, bool IsVoltage) {
+        public void liststep(int s, double Voltage, double Current, double Width, double Slew, bool IsVoltage) {
             if (Simulate) return;
             if (IsVoltage)
-                Printf($"LIST:STEP:VOLT {s},{double2string(V1)}");
+                Printf($"LIST:STEP:VOLT {s},{double2string(Voltage)}");
             else
-                Printf($"LIST:STEP:CURR {s},{double2string(C2)}");
+                Printf($"LIST:STEP:CURR {s},{double2string(Current)}");
             Printf($"LIST:STEP:WIDT {s},{double2string(Width)}");
             Printf($"LIST:STEP:SLEW {s},{double2string(Slew)}");
         }
-        public void liststep2(int s, bool IsVoltage, out double V1, out double C2, out double Slew, out double Width) {
+        public void readliststep(int s, bool IsVoltage, out double Voltage, out double Current, out double Slew, out double Width) {
             if (Simulate) {
-                V1 = C2 = Width = Slew = 0;
+                Voltage = Current = Width = Slew = 0;
                 return;
             }
             if (IsVoltage) {
-                Queryf($"LIST:STEP:VOLT? {s}", "%f", out V1);
-                C2 = 0;
+                Queryf($"LIST:STEP:VOLT? {s}", "%f", out Voltage);
+                Current = 0;
             } else {
-                Queryf($"LIST:STEP:CURR? {s}", "%f", out C2);
-                V1 = 0;
+                Queryf($"LIST:STEP:CURR? {s}", "%f", out Current);
+                Voltage = 0;
             }
             Queryf($"LIST:STEP:SLEW? {s}", "%f", out Slew);
             Queryf($"LIST:STEP:WIDT? {s}", "%f", out Width);
