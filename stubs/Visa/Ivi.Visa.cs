@@ -42,7 +42,6 @@ namespace Ivi.Visa
 
     public interface IMessageBasedFormattedIO
     {
-        int ReadBufferSize { get; }
         void PrintfAndFlush(string text);
         void WriteLine(string text);
         void Scanf<T>(string format, out T result);

@@ -55,7 +55,6 @@ namespace NationalInstruments.Visa
         public bool SendEndEnabled { get; set; }
         public IMessageBasedFormattedIO FormattedIO => this;
         public IMessageBasedRawIO RawIO => this;
-        public int ReadBufferSize => chunk.Length;
 
         /// <summary>Discards what the instrument has sent and nobody has read.</summary>
         public void Clear()

@@ -24,8 +24,6 @@ namespace ZENRORIX.Models {
             }
         };
         public InstrModel(SupportFamily f) {
-            var res = Application.Current.FindResource("Lang_Converter");
-            var simu = Application.Current.FindResource("Lang_Simulate");
             Category = "";
             Identifier = "(null)";
             Vendor = "ZENRORIX Ltd.";
@@ -410,7 +408,6 @@ namespace ZENRORIX.Models {
             this.MessageBasedSession.TerminationCharacterEnabled = true;
             MessageBasedSession.SendEndEnabled = true;
             MessageBasedSession.TerminationCharacter = 10;
-            var v = MessageBasedSession.FormattedIO.ReadBufferSize;
             InterfaceType = Session.HardwareInterfaceType;
             if (InterfaceType == HardwareInterfaceType.Serial) {
                 var session = Session as ISerialSession;
@@ -583,7 +580,6 @@ namespace ZENRORIX.Models {
                 BatteryStopCapacityMin = this.Query("BATT:STOP:CAP? MIN");
 
                 var t = ListMode;
-                _ = ListMode;
                 for (var i = 0; i < 1; i++) {
                     if(t == ZENRORIX.Enums.SourceFunctionEnum.CV) {
                         ListVolMax = this.Query("LIST:STEP:VOLT? 1,MAX");
@@ -836,7 +832,6 @@ namespace ZENRORIX.Models {
         public double FetchVoltage() {
             double v = 0;
             if (Simulate) {
-                var i = SimulateRandom.Next(0, 10);
                 v = VoltageSet + SimulateRandom.NextDouble() / 10.0;
             } else {
                 Queryf("FETC:VOLT?\n", "%f", out v);
@@ -846,7 +841,6 @@ namespace ZENRORIX.Models {
         public double FetchCurrent() {
             double v = 0;
             if (Simulate) {
-                var i = SimulateRandom.Next(0, 10);
                 v = CurrentSet + SimulateRandom.NextDouble() / 10.0;
             } else {
                 Queryf("FETC:CURR?\n", "%f", out v);
@@ -1935,7 +1929,6 @@ namespace ZENRORIX.Models {
         }
         public void EnableFastSample(bool Enable, double Period) {
             if (Simulate || Session == null) return;
-            var now = DateTime.Now;
             Printf("SYST:REM\n");
             double dp = Period;
             if (dp > 3600) dp = 3600;
