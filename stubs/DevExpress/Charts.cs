@@ -151,7 +151,6 @@ namespace DevExpress.Xpf.Charts
 
     public class XYDiagram2DBeforeZoomEventArgs : EventArgs
     {
-        public Axis2D Axis { get; }
     }
 
     /// <summary>A line of the data in DataSource: ArgumentDataMember and ValueDataMember name the properties of its items.</summary>

@@ -243,7 +243,6 @@ namespace RentaVex.ViewModels
         }
         public void LimitZoom(XYDiagram2DBeforeZoomEventArgs e)
         {
-            AxisX2D axis = e.Axis as AxisX2D;
         }
         public SampleModel SampleData { get { return GetValue<SampleModel>(); } set { SetValue(value); } }
 
@@ -393,7 +392,6 @@ namespace RentaVex.ViewModels
         }
         public void MouseDown(System.Windows.Controls.DockPanel sender, MouseButtonEventArgs e)
         {
-            DependencyObject p = sender.Parent;
         }
         [Command]
         public void Setting(LayoutPanel sender)
@@ -420,7 +418,7 @@ namespace RentaVex.ViewModels
                 wind.Owner = MainWindow.m_window;
                 wind.Title = "List";
                 InstrViewModel.ListViewModel.m_view = view;
-                bool? result = wind.ShowDialog();
+                wind.ShowDialog();
                 InstrViewModel.ListViewModel.m_view = null;
             }
             else if (mode == 2)
@@ -430,7 +428,7 @@ namespace RentaVex.ViewModels
                 var wind = new RentaVex.DXWindow1(view);
                 wind.Owner = MainWindow.m_window;
                 wind.Title = "Battery";
-                bool? result = wind.ShowDialog();
+                wind.ShowDialog();
             }
         }
     }

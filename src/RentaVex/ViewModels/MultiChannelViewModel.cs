@@ -90,7 +90,7 @@ namespace RentaVex.ViewModels
         public void Apply(CardData a)
         {
             if (a == null) return;
-            var b = (a).Row as InstrViewModel;
+            var b = a.Row as InstrViewModel;
             if (b == null) return;
             b.HomeViewModel.Apply();
         }
@@ -99,17 +99,15 @@ namespace RentaVex.ViewModels
         public void Restore(CardData a)
         {
             if (a == null) return;
-            var b = (a).Row as InstrViewModel;
+            var b = a.Row as InstrViewModel;
             if (b == null) return;
-            var c = b.instrModel;
-
             b.HomeViewModel.Restore();
         }
         [Command]
         public void Trigger(CardData a)
         {
             if (a == null) return;
-            var b = (a).Row as InstrViewModel;
+            var b = a.Row as InstrViewModel;
             if (b == null) return;
             b.HomeViewModel.Trigger();
         }
@@ -117,7 +115,7 @@ namespace RentaVex.ViewModels
         public void ClearProt(CardData a)
         {
             if (a == null) return;
-            var b = (a).Row as InstrViewModel;
+            var b = a.Row as InstrViewModel;
             if (b == null) return;
             b.HomeViewModel.ClearProt();
         }

@@ -67,8 +67,6 @@ namespace RentaVex.Views {
         }
 
         private void Grid_SizeChanged(object sender, SizeChangedEventArgs e) {
-            var width = digitGrid.ActualWidth;
-
         }
 
         private void digitGrid_MouseDown(object sender, MouseButtonEventArgs e) {
