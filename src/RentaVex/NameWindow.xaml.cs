@@ -12,13 +12,13 @@ namespace RentaVex
         /// <summary>
         /// 所设置工步文件名
         /// </summary>
-        public string m_time;
+        public string m_name;
         private string m_default;
 
         public NameWindow(string a,string b)
         {
             InitializeComponent();
-            m_time = a;
+            m_name = a;
             m_default = b;
             edit.Text = a;
         }
@@ -30,7 +30,7 @@ namespace RentaVex
             // 检查文件名是否为空或过长
             if (string.IsNullOrEmpty(str) || str.Length > 30)
                 return;
-            m_time = str;
+            m_name = str;
             this.DialogResult = true;
             this.Close();
         }

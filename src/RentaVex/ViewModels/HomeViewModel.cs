@@ -42,7 +42,7 @@ namespace RentaVex.ViewModels
 
         public List<IndicatorViewModel> Indicators { get { return GetValue<List<IndicatorViewModel>>(); } set { SetValue(value); } }
         public RealTimeDataCollection<SampleModel> SampleModels { get { return GetValue<RealTimeDataCollection<SampleModel>>(); } set { SetValue(value); } }
-        public RealTimeDataCollection<SampleModel> SampleModels2 { get { return GetValue<RealTimeDataCollection<SampleModel>>(); } set { SetValue(value); } }
+        public RealTimeDataCollection<SampleModel> MultiChannelSampleModels { get { return GetValue<RealTimeDataCollection<SampleModel>>(); } set { SetValue(value); } }
         public IndicatorViewModel VoltageIndicator { get { return GetValue<IndicatorViewModel>(); } set { SetValue(value); } }
         public IndicatorViewModel CurrentIndicator { get { return GetValue<IndicatorViewModel>(); } set { SetValue(value); } }
         public IndicatorViewModel PowerIndicator { get { return GetValue<IndicatorViewModel>(); } set { SetValue(value); } }
@@ -83,7 +83,7 @@ namespace RentaVex.ViewModels
             SampleData = new SampleModel();
 
             SampleModels = new RealTimeDataCollection<SampleModel>();
-            SampleModels2 = new RealTimeDataCollection<SampleModel>();
+            MultiChannelSampleModels = new RealTimeDataCollection<SampleModel>();
 
             Indicators = new List<IndicatorViewModel>();
 
@@ -269,9 +269,9 @@ namespace RentaVex.ViewModels
         {
             v.dockmg.Width = v.ActualWidth;
         }
-        private void setstatus(int value2)
+        private void setstatus(int status)
         {
-            uint value = (uint)value2;
+            uint value = (uint)status;
             if(value!=0)
             {
                 color = Brushes.Red;
@@ -344,14 +344,14 @@ namespace RentaVex.ViewModels
                 }
                 SampleModels.AddRange(data);
             }
-            lock(SampleModels2)
+            lock(MultiChannelSampleModels)
             {
-                int x = SampleModels2.Count + data.Count - m_maxmultipoint;
+                int x = MultiChannelSampleModels.Count + data.Count - m_maxmultipoint;
                 if (x > 0)
                 {
-                    SampleModels2.RemoveRangeAt(0, x);
+                    MultiChannelSampleModels.RemoveRangeAt(0, x);
                 }
-                SampleModels2.AddRange(data);
+                MultiChannelSampleModels.AddRange(data);
             }
         }       
         public void ontime(TimeSpan sp)

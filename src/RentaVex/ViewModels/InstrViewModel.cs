@@ -453,7 +453,7 @@ namespace RentaVex.ViewModels
                 ConnectName = "Simulate";
                 XLanguageConvert lgconvert = Application.Current.FindResource("Lang_Converter") as XLanguageConvert;
                 XLanguage lgx = Application.Current.FindResource("Lang_Simulate") as XLanguage;
-                Name = string.Format("{0}_{1}", lgx.@get(lgconvert.lang), id);
+                Name = string.Format("{0}_{1}", lgx.get(lgconvert.lang), id);
             }
             else
             {

@@ -18,11 +18,11 @@ namespace RentaVex.ViewModels
         public void Load(Lang a)
         {
             XLanguageConvert lgcon = Application.Current.FindResource("Lang_Converter") as XLanguageConvert;
-            if (lgcon.lang == 1)
+            if (lgcon.lang == XLanguage.ENGLISH)
             {
                 a.langen.IsChecked = true;
             }
-            else if (lgcon.lang == 2)
+            else if (lgcon.lang == XLanguage.TRADITIONAL_CHINESE)
             {
                 a.langtn.IsChecked = true;
             }

@@ -76,7 +76,7 @@ namespace RentaVex.ViewModels
             var w = new NameWindow(a.Name, a.instrModel.getDefaultName()) { Owner = MainWindow.m_window };
             if (w.ShowDialog() == true)
             {
-                a.Name = w.m_time;
+                a.Name = w.m_name;
             }
         }
         [Command]

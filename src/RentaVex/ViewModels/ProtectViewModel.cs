@@ -477,11 +477,11 @@ namespace RentaVex.ViewModels
                 CanExecuteApplyCommand = false;
                 var isok = this.ApplyCommandEntry();
                 CanExecuteApplyCommand = true;
-                var e = System.Windows.Application.Current.FindResource("Lang_Converter") as XLanguageConvert;
+                var converter = System.Windows.Application.Current.FindResource("Lang_Converter") as XLanguageConvert;
                 var result = System.Windows.Application.Current.FindResource("Lang_ApplyOK");
                 if (isok)
                 {
-                    MessageBoxService.ShowMessage("" + e?.Convert(result, null, null, null), "Message", DevExpress.Mvvm.MessageButton.OK, DevExpress.Mvvm.MessageIcon.Information);
+                    MessageBoxService.ShowMessage("" + converter?.Convert(result, null, null, null), "Message", DevExpress.Mvvm.MessageButton.OK, DevExpress.Mvvm.MessageIcon.Information);
                 }
             }
             catch (Exception ex)
@@ -499,12 +499,12 @@ namespace RentaVex.ViewModels
                 CanExecuteRestoreCommand = false;
                 var isok = this.RestoreCommandEntry();
                 CanExecuteRestoreCommand = true;
-                var e = System.Windows.Application.Current.FindResource("Lang_Converter") as XLanguageConvert;
+                var converter = System.Windows.Application.Current.FindResource("Lang_Converter") as XLanguageConvert;
 
                 var result = System.Windows.Application.Current.FindResource("Lang_RestoreOK");
                 if (isok)
                 {
-                    MessageBoxService.ShowMessage("" + e?.Convert(result, null, null, null), "Message", DevExpress.Mvvm.MessageButton.OK, DevExpress.Mvvm.MessageIcon.Information);
+                    MessageBoxService.ShowMessage("" + converter?.Convert(result, null, null, null), "Message", DevExpress.Mvvm.MessageButton.OK, DevExpress.Mvvm.MessageIcon.Information);
                 }
             }
             catch (Exception ex)

@@ -57,12 +57,12 @@ namespace RentaVex.Views {
         }
 
         private void MenuItem_Click_1(object sender, RoutedEventArgs e) {
-            var diQRC = chartControl.Diagram as XYDiagram2D;
-            if (diQRC != null) {
-                diQRC.EnableAxisXNavigation = !diQRC.EnableAxisXNavigation;
-                diQRC.SetAxisYRange(new AxisRangePositions(0, 0));
-                diQRC.ScrollAxisXTo(0);
-                diQRC.ZoomIntoRectangle(new System.Windows.Rect(0, 0, diQRC.ActualWidth, diQRC.ActualHeight));
+            var diagram = chartControl.Diagram as XYDiagram2D;
+            if (diagram != null) {
+                diagram.EnableAxisXNavigation = !diagram.EnableAxisXNavigation;
+                diagram.SetAxisYRange(new AxisRangePositions(0, 0));
+                diagram.ScrollAxisXTo(0);
+                diagram.ZoomIntoRectangle(new System.Windows.Rect(0, 0, diagram.ActualWidth, diagram.ActualHeight));
             }
         }
 
