@@ -21,7 +21,7 @@ namespace RentaVex
             InitializeComponent();
             this.Closing += new System.ComponentModel.CancelEventHandler(DXWindow1_Closing);
             this.Closed += new System.EventHandler(this.DXWindow1_Closed);
-            u.Content = a;
+            host.Content = a;
             a.closed += A_closed;
             this.m_a = a;
         }

@@ -63,19 +63,19 @@ namespace RentaVex {
             model?.allexit();
         }
 
-        private void c1_ItemClick(object sender, ItemClickEventArgs e) {
+        private void langcn_ItemClick(object sender, ItemClickEventArgs e) {
             XLanguageConvert converter = Application.Current.FindResource("Lang_Converter") as XLanguageConvert;
             converter.lang = XLanguage.SIMPLE_CHINESE;
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("zh-CN");
         }
 
-        private void c2_ItemClick(object sender, ItemClickEventArgs e) {
+        private void langtn_ItemClick(object sender, ItemClickEventArgs e) {
             XLanguageConvert converter = Application.Current.FindResource("Lang_Converter") as XLanguageConvert;
             converter.lang = XLanguage.TRADITIONAL_CHINESE;
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("zh-TW");
         }
 
-        private void c3_ItemClick(object sender, ItemClickEventArgs e) {
+        private void langen_ItemClick(object sender, ItemClickEventArgs e) {
             XLanguageConvert converter = Application.Current.FindResource("Lang_Converter") as XLanguageConvert;
             Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
             converter.lang = XLanguage.ENGLISH;

@@ -48,7 +48,7 @@ namespace RentaVex.Views {
             }
         }
 
-        private void grid1_KeyDown(object sender, KeyEventArgs e) {
+        private void gridRoot_KeyDown(object sender, KeyEventArgs e) {
         }
 
         private void SimpleButton_Click(object sender, RoutedEventArgs e) {
