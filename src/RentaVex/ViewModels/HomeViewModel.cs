@@ -88,15 +88,15 @@ namespace RentaVex.ViewModels
             Indicators = new List<IndicatorViewModel>();
 
             XLanguageConvert xcon = Application.Current.FindResource("Lang_Converter") as XLanguageConvert;
-            object labelstr = Application.Current.FindResource("Lang_Voltage");
-            object labelstr2 = Application.Current.FindResource("Lang_Current");
-            object labelstr3 = Application.Current.FindResource("Lang_Power");
-            object labelstr4 = Application.Current.FindResource("Lang_Capacity");
+            object voltagelabel = Application.Current.FindResource("Lang_Voltage");
+            object currentlabel = Application.Current.FindResource("Lang_Current");
+            object powerlabel = Application.Current.FindResource("Lang_Power");
+            object capacitylabel = Application.Current.FindResource("Lang_Capacity");
             
-            Indicators.Add(VoltageIndicator = new IndicatorViewModel { Name = xcon?.Convert(labelstr, null, null, null).ToString(), LineColor = Color.FromRgb(0x81, 0x93, 0xC6), LineWidth = 1, Visible = true });
-            Indicators.Add(CurrentIndicator = new IndicatorViewModel { Name = xcon?.Convert(labelstr2, null, null, null).ToString(), LineColor = Color.FromRgb(0x28, 0x9F, 0xB8), LineWidth = 1, Visible = true });
-            Indicators.Add(PowerIndicator = new IndicatorViewModel { Name = xcon?.Convert(labelstr3, null, null, null).ToString(), LineColor = Colors.LightGreen, LineWidth = 1, Visible = false });
-            Indicators.Add(AhourIndicator = new IndicatorViewModel { Name = xcon?.Convert(labelstr4, null, null, null).ToString(), LineColor = Colors.YellowGreen, LineWidth = 1, Visible = false });
+            Indicators.Add(VoltageIndicator = new IndicatorViewModel { Name = xcon?.Convert(voltagelabel, null, null, null).ToString(), LineColor = Color.FromRgb(0x81, 0x93, 0xC6), LineWidth = 1, Visible = true });
+            Indicators.Add(CurrentIndicator = new IndicatorViewModel { Name = xcon?.Convert(currentlabel, null, null, null).ToString(), LineColor = Color.FromRgb(0x28, 0x9F, 0xB8), LineWidth = 1, Visible = true });
+            Indicators.Add(PowerIndicator = new IndicatorViewModel { Name = xcon?.Convert(powerlabel, null, null, null).ToString(), LineColor = Colors.LightGreen, LineWidth = 1, Visible = false });
+            Indicators.Add(AhourIndicator = new IndicatorViewModel { Name = xcon?.Convert(capacitylabel, null, null, null).ToString(), LineColor = Colors.YellowGreen, LineWidth = 1, Visible = false });
             MaxVolt = "1200";
             MaxCurr = "150";
             MinVolt = MinCurr = "0";
